@@ -44,8 +44,15 @@ namespace VoiceMaster
         public string CurrentVoiceName { get; private set; } = "";
         public List<VoiceInfo> AvailableVoices { get; private set; } = new List<VoiceInfo>();
         public bool IsConnected => _webSocket?.State == WebSocketState.Open;
+        public bool IsConnecting => _isConnecting;
+
+        // Raised on the main thread
+        public event Action OnStatusChanged;
+        public event Action OnVoicesUpdated;
 
         public bool IsMuted { get; private set; } = false;
+        public bool IsVoiceChangerActive { get; private set; } = true;
+        public bool IsHearMyselfActive { get; private set; } = false;
         private string _currentVoicemodVoiceId = "";
 
         public void ToggleMute()
@@ -53,13 +60,33 @@ namespace VoiceMaster
             if (!IsConnected) return;
 
             IsMuted = !IsMuted;
+            SendToggleAction("toggleMuteMic");
+        }
 
+        public void ToggleVoiceChanger()
+        {
+            if (!IsConnected) return;
+
+            IsVoiceChangerActive = !IsVoiceChangerActive;
+            SendToggleAction("toggleVoiceChanger");
+        }
+
+        public void ToggleHearMyself()
+        {
+            if (!IsConnected) return;
+
+            IsHearMyselfActive = !IsHearMyselfActive;
+            SendToggleAction("toggleHearMyVoice");
+        }
+
+        private void SendToggleAction(string toggleAction)
+        {
             var action = new
             {
                 actionID = Guid.NewGuid().ToString(),
                 payload = new
                 {
-                    action = "toggleMuteMic"
+                    action = toggleAction
                 },
                 timestamp = DateTimeOffset.Now.ToUnixTimeMilliseconds().ToString(),
                 context = "voicemod_desktop"
@@ -68,11 +95,17 @@ namespace VoiceMaster
             _ = SendJsonMessageAsync(action);
         }
 
+        private void RaiseStatusChanged()
+        {
+            MainThreadDispatcher.Enqueue(() => OnStatusChanged?.Invoke());
+        }
+
         public async Task ConnectAsync()
         {
             if (IsConnected || _isConnecting) return;
 
             _isConnecting = true;
+            RaiseStatusChanged();
             await TryConnectLoopAsync();
         }
 
@@ -92,11 +125,13 @@ namespace VoiceMaster
                 if (await TryConnectToUrlAsync(url))
                 {
                     _isConnecting = false;
+                    RaiseStatusChanged();
                     return; // Connected successfully!
                 }
             }
 
             _isConnecting = false;
+            RaiseStatusChanged();
             MelonLogger.Warning("Could not connect to Voicemod on any standard port! Make sure Voicemod Desktop is running.");
         }
 
@@ -198,6 +233,7 @@ namespace VoiceMaster
             finally
             {
                 _reconnectRequired = true;
+                RaiseStatusChanged();
             }
         }
 
@@ -215,7 +251,8 @@ namespace VoiceMaster
                 {
                     if (root.TryGetProperty("payload", out var payload))
                     {
-                        MainThreadDispatcher.Enqueue(() => callback(payload));
+                        var detachedPayload = payload.Clone(); // outlives the disposed document
+                        MainThreadDispatcher.Enqueue(() => callback(detachedPayload));
                     }
                 }
 
@@ -331,6 +368,7 @@ namespace VoiceMaster
                         
                         MainThreadDispatcher.Enqueue(() =>
                         {
+                            OnVoicesUpdated?.Invoke();
                             BoneMenuIntegration.RefreshAvailableVoicesUI();
                         });
                     }
@@ -418,6 +456,13 @@ namespace VoiceMaster
                 ModConfig.LastSelectedVoice.Value = voiceId;
                 ModConfig.PrefCategory.SaveToFile(false);
             }
+        }
+
+        // Voicemod reads its collection from disk: ask it for the list and the current voice again
+        public async void SyncVoicesFromDisk()
+        {
+            await FetchVoicesListAsync();
+            await FetchCurrentVoiceAsync();
         }
 
         public void SelectRandomVoice()

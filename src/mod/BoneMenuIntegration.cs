@@ -127,7 +127,7 @@ namespace VoiceMaster
                 VoicemodClient.Instance.ToggleHearMyself();
             });
 
-            _voicemodMuteBool = _mainPage.CreateBool("Voicemod Mic Mute", new Color(1f, 0.4f, 0.4f), VoicemodClient.Instance.IsMuteMicActive, (val) =>
+            _voicemodMuteBool = _mainPage.CreateBool("Voicemod Mic Mute", new Color(1f, 0.4f, 0.4f), VoicemodClient.Instance.IsMuted, (val) =>
             {
                 VoicemodClient.Instance.ToggleMute();
             });
@@ -220,8 +220,8 @@ namespace VoiceMaster
 
             // Split lists: Custom UUID-based collection vs Classic Presets
             string currentId = VoicemodClient.Instance.CurrentVoiceId;
-            var customVoices = VoicemodClient.Instance.Voices.Where(v => v.Id.Contains("-")).ToList();
-            var classicVoices = VoicemodClient.Instance.Voices.Where(v => !v.Id.Contains("-")).ToList();
+            var customVoices = VoicemodClient.Instance.AvailableVoices.Where(v => v.Id.Contains("-")).ToList();
+            var classicVoices = VoicemodClient.Instance.AvailableVoices.Where(v => !v.Id.Contains("-")).ToList();
 
             if (customVoices.Count > 0)
             {
@@ -263,6 +263,14 @@ namespace VoiceMaster
             }
         }
 
+        // The voices page is rebuilt by OnVoicesUpdated; the other pages that show voices follow here
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void RefreshAvailableVoicesUI()
+        {
+            BuildFavoritesPage();
+            BuildSettingsPage();
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void BuildFavoritesPage()
         {
@@ -283,7 +291,7 @@ namespace VoiceMaster
             foreach (var (slotName, configEntry) in slots)
             {
                 string voiceId = configEntry.Value;
-                var voiceMatch = VoicemodClient.Instance.Voices.FirstOrDefault(v => v.Id.Equals(voiceId, StringComparison.OrdinalIgnoreCase));
+                var voiceMatch = VoicemodClient.Instance.AvailableVoices.FirstOrDefault(v => v.Id.Equals(voiceId, StringComparison.OrdinalIgnoreCase));
                 string voiceName = voiceMatch != null ? voiceMatch.Name : voiceId;
 
                 _favoritesPage.CreateFunction($"{slotName}: [{voiceName}]", new Color(0.9f, 0.6f, 1f), () =>
@@ -360,7 +368,7 @@ namespace VoiceMaster
 
             _discordSettingsPage.CreateFunction("--- DIAGNOSTICS ---", Color.gray, () => { });
             _discordSettingsPage.CreateFunction($"Configured Port: {ModConfig.VoicemodPort.Value}", Color.gray, () => { });
-            _discordSettingsPage.CreateFunction($"Loaded Voices: {VoicemodClient.Instance.Voices.Count}", Color.white, () => { });
+            _discordSettingsPage.CreateFunction($"Loaded Voices: {VoicemodClient.Instance.AvailableVoices.Count}", Color.white, () => { });
 
             _discordSettingsPage.CreateFunction("⟳ Reconnect Voicemod", Color.green, () =>
             {

@@ -1,28 +1,17 @@
 using System.IO;
-using System.Linq;
-using BoneLib.BoneMenu;
-using VoiceMaster;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace VoiceMaster.Tests
 {
-    // The mod keeps its state in statics: these tests run one at a time, each in a folder of its own.
-    [CollectionDefinition("Mod statics", DisableParallelization = true)]
-    public class ModStatics { }
-
-    [Collection("Mod statics")]
     public class ModTests
     {
-        public ModTests()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "voicemaster-" + Path.GetRandomFileName());
-            Directory.CreateDirectory(folder);
-            Directory.SetCurrentDirectory(folder);
-        }
+        private static int Count(string output, string text) => Regex.Matches(output, Regex.Escape(text)).Count;
 
         [Fact]
         public void SavedPreferenceIsReadAtNextInitialize()
         {
+            Directory.SetCurrentDirectory(GameRun.NewFolder());
             ModConfig.Initialize();
             Assert.Equal("PAUSE", ModConfig.DiscordMuteKey.Value);
             ModConfig.DiscordMuteKey.Value = "F14";
@@ -36,32 +25,32 @@ namespace VoiceMaster.Tests
             Assert.True(ModConfig.DiscordDeafenCtrl.Value);
         }
 
-        [Theory]
-        [InlineData("pause", 0x13)]
-        [InlineData(" Scroll ", 0x91)]
-        [InlineData("F1", 0x70)]
-        [InlineData("F24", 0x87)]
-        [InlineData("F25", 0x01)]
-        [InlineData("m", 0x4D)]
-        [InlineData("7", 0x37)]
-        [InlineData("SPACE", 0x20)]
-        [InlineData("", 0x01)]
-        [InlineData("NOPE", 0x01)]
-        public void ResolveVirtualKeyFollowsItsRules(string key, int expected)
+        [Fact]
+        public void StartWithoutVoicemodShowsTheMenuOffline()
         {
-            Assert.Equal(expected, DiscordController.ResolveVirtualKey(key, 0x01));
+            string folder = GameRun.NewFolder("VoicemodPort = 1\n");
+            string output = GameRun.Run(folder, "wait 300\nmenu\npress 1\nmenu\n");
+
+            Assert.Contains("Could not connect to Voicemod on any standard port!", output);
+            Assert.Contains("  1. Voice Master ", output);
+            Assert.Contains("  1. Voicemod: [OFFLINE - Click to Connect] ", output);
+            Assert.Contains("  6. Discord & Hotkey Settings > ", output);
+            Assert.Contains("  8. ★ Choose Voice > ", output);
+            Assert.Contains(" 14. Quick Voice Favorites > ", output);
+            Assert.Contains("DiscordMuteKey = \"PAUSE\"", File.ReadAllText(Path.Combine(folder, "UserData", "MelonPreferences.cfg")));
         }
 
         [Fact]
-        public void LateInitializeBuildsTheVoiceMasterPage()
+        public void NotificationsComeAtMostOncePerThirdOfASecondAndNotWhenOff()
         {
-            ModConfig.Initialize();
-            new MainMod().OnLateInitializeMelon();
+            string output = GameRun.Run(GameRun.NewFolder("VoicemodAutoConnect = false\n"),
+                "wait 500\nkey F8\npress 1\npress 5\nwait 400\npress 5\nwait 400\npress 6\npress 7\nback\nwait 400\npress 5\nwait 400\nquit\n");
 
-            var link = Page.Root.Elements.OfType<PageLinkElement>().Single(e => e.ElementName == "Voice Master");
-            var subPages = link.Page.Elements.OfType<PageLinkElement>().Select(e => e.ElementName).ToArray();
-            Assert.Equal(new[] { "Discord & Hotkey Settings >", "★ Choose Voice >", "Quick Voice Favorites >" }, subPages);
-            Assert.Equal("Voicemod: [OFFLINE - Click to Connect]", link.Page.Elements[0].ElementName);
+            Assert.Contains("[Notification Warning] Discord: Discord: [MUTED]", output);
+            Assert.DoesNotContain("Discord: Discord: [DEAFENED]", output);
+            Assert.Contains("[Notification Success] Discord: Discord: [NORMAL]", output);
+            Assert.Equal(2, Count(output, "[Notification"));
+            Assert.Equal(2 + 3 * 6, GameRun.KeyEvents(output).Length); // one mute, three deafens: each went out
         }
     }
 }

@@ -1,0 +1,49 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+namespace VoiceMaster.Tests
+{
+    internal static class GameRun
+    {
+        // A folder for one run, its preferences file holding the lines given under [VoiceMaster]
+        public static string NewFolder(string preferences = "")
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "voicemaster-tests", Path.GetRandomFileName());
+            Directory.CreateDirectory(Path.Combine(folder, "UserData"));
+            File.WriteAllText(Path.Combine(folder, "UserData", "MelonPreferences.cfg"), "[VoiceMaster]\n" + preferences);
+            return folder;
+        }
+
+        // Starts a program of the build (the game stand-in, or the Voicemod one) in its own folder, reading what it prints.
+        public static Process Start(string program, string arguments, string folder, DataReceivedEventHandler onLine)
+        {
+            var start = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, program)}\" {arguments}")
+            {
+                WorkingDirectory = folder,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true
+            };
+            var process = Process.Start(start);
+            process.OutputDataReceived += onLine;
+            process.BeginOutputReadLine();
+            return process;
+        }
+
+        // The key events that reached the user32 stand-in, in order
+        public static string[] KeyEvents(string output) =>
+            Array.FindAll(output.Split('\n'), line => line.StartsWith("[user32]"));
+
+        // Starts the game in the folder, types the commands and returns what it printed.
+        public static string Run(string folder, string commands)
+        {
+            var output = new System.Text.StringBuilder();
+            using var game = Start("Game.dll", "", folder, (_, e) => { lock (output) output.AppendLine(e.Data); });
+            game.StandardInput.Write(commands);
+            game.StandardInput.Close();
+            if (!game.WaitForExit(30000)) game.Kill();
+            game.WaitForExit();
+            lock (output) return output.ToString();
+        }
+    }
+}

@@ -181,7 +181,8 @@ namespace VoiceMaster
                     if (btn != null)
                     {
                         bool isSel = vId.Equals(currentId, StringComparison.OrdinalIgnoreCase);
-                        btn.ElementColor = isSel ? Color.green : Color.white;
+                        bool isFav = vId.Contains("-") && VoicemodClient.Instance.AvailableVoices.Any(v => v.Id == vId && v.IsFavorite);
+                        btn.ElementColor = isSel ? Color.green : (isFav ? new Color(1f, 0.85f, 0.3f) : Color.white);
                     }
                 }
             }

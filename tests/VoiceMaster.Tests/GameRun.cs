@@ -1,6 +1,10 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
 
 namespace VoiceMaster.Tests
 {
@@ -44,6 +48,52 @@ namespace VoiceMaster.Tests
             if (!game.WaitForExit(30000)) game.Kill();
             game.WaitForExit();
             lock (output) return output.ToString();
+        }
+    
+    }
+
+    // The Voicemod stand-in on a free port, serving the voices of a file in the folder
+    internal sealed class VoicemodRun : IDisposable
+    {
+        public readonly int Port;
+        public readonly string VoicesFile;
+        private readonly System.Text.StringBuilder _output = new System.Text.StringBuilder();
+        private readonly Process _process;
+
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        public VoicemodRun(string folder, string voicesJson, int port = 0)
+        {
+            Port = port == 0 ? FreePort() : port;
+            VoicesFile = Path.Combine(folder, "voices.json");
+            File.WriteAllText(VoicesFile, voicesJson);
+            _process = GameRun.Start("Voicemod.dll", $"--port {Port} --voices \"{VoicesFile}\"", folder,
+                (_, e) => { lock (_output) _output.AppendLine(e.Data); });
+            Assert.True(WaitFor("listening on"));
+        }
+
+        public string Output
+        {
+            get { lock (_output) return _output.ToString(); }
+        }
+
+        public bool WaitFor(string text)
+        {
+            for (int i = 0; i < 100 && !Output.Contains(text); i++) Thread.Sleep(100);
+            return Output.Contains(text);
+        }
+
+        public void Dispose()
+        {
+            _process.Kill();
+            _process.Dispose();
         }
     }
 }

@@ -29,9 +29,10 @@ namespace VoiceMaster.Tests
         public void StartWithoutVoicemodShowsTheMenuOffline()
         {
             string folder = GameRun.NewFolder("VoicemodPort = 1\n");
-            string output = GameRun.Run(folder, "wait 300\nmenu\npress 1\nmenu\n");
+            string output = GameRun.Run(folder, "wait 300\nkey F10\nmenu\npress 1\nmenu\n");
 
             Assert.Contains("Could not connect to Voicemod on any standard port!", output);
+            Assert.Contains("No voices loaded to select randomly.", output);
             Assert.Contains("  1. Voice Master ", output);
             Assert.Contains("  1. Voicemod: [OFFLINE - Click to Connect] ", output);
             Assert.Contains("  6. Discord & Hotkey Settings > ", output);

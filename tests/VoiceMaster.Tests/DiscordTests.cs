@@ -5,8 +5,6 @@ namespace VoiceMaster.Tests
 {
     public class DiscordTests
     {
-        private const string NoVoicemod = "VoicemodAutoConnect = false\n";
-
         [Theory]
         [InlineData("pause", 0x13)]
         [InlineData(" Scroll ", 0x91)]
@@ -26,7 +24,7 @@ namespace VoiceMaster.Tests
         [Fact]
         public void F8TogglesTheMuteOnceWithin350Ms()
         {
-            string output = GameRun.Run(GameRun.NewFolder(NoVoicemod), "wait 500\nkey F8\nwait 100\nkey F8\nwait 100\npress 1\nmenu\n");
+            string output = GameRun.Run(GameRun.NewFolder(GameRun.NoVoicemod), "wait 500\nkey F8\nwait 100\nkey F8\nwait 100\npress 1\nmenu\n");
 
             Assert.Equal(new[] { "[user32] key 0x13 scan 0x45 down", "[user32] key 0x13 scan 0x45 up" }, GameRun.KeyEvents(output));
             Assert.Contains("[Notification Warning] Discord: Discord: [MUTED]", output);
@@ -36,7 +34,7 @@ namespace VoiceMaster.Tests
         [Fact]
         public void DeafenSendsItsKeyWithinItsModifiers()
         {
-            string output = GameRun.Run(GameRun.NewFolder(NoVoicemod), "wait 500\npress 1\npress 5\nwait 100\nmenu\n");
+            string output = GameRun.Run(GameRun.NewFolder(GameRun.NoVoicemod), "wait 500\npress 1\npress 5\nwait 100\nmenu\n");
 
             Assert.Equal(new[]
             {
@@ -49,19 +47,19 @@ namespace VoiceMaster.Tests
         [Fact]
         public void KeyChosenOnThePcKeyPageIsTheOneSentAndSaved()
         {
-            string folder = GameRun.NewFolder(NoVoicemod);
+            string folder = GameRun.NewFolder(GameRun.NoVoicemod);
             string output = GameRun.Run(folder, "wait 500\npress 1\npress 6\npress 2\npress 4\nback\nmenu\nwait 400\nkey F8\nwait 100\n");
 
             Assert.Contains("[Notification Success] Discord Key: Discord Mute Key set to: F14", output);
             Assert.Contains("  2. ⌨ PC Mute Key: [F14] > ", output);
             Assert.Contains("[user32] key 0x7D scan 0x65 down", output);
-            Assert.Contains("DiscordMuteKey = \"F14\"", File.ReadAllText(Path.Combine(folder, "UserData", "MelonPreferences.cfg")));
+            Assert.Contains("DiscordMuteKey = \"F14\"", File.ReadAllText(GameRun.PreferencesFile(folder)));
         }
 
         [Fact]
         public void VrDoubleClickCountsOnlyWithinHalfASecondOnItsHand()
         {
-            string output = GameRun.Run(GameRun.NewFolder(NoVoicemod + "VRMuteTrigger = \"RightStickDouble\"\n"),
+            string output = GameRun.Run(GameRun.NewFolder(GameRun.NoVoicemod + "VRMuteTrigger = \"RightStickDouble\"\n"),
                 "level Hub\nwait 400\nstick left\nstick left\nstick right\nwait 600\nstick right\nwait 100\nsecondary right\nstick right\nwait 100\n");
 
             Assert.Equal(2, GameRun.KeyEvents(output).Length);
@@ -70,7 +68,7 @@ namespace VoiceMaster.Tests
         [Fact]
         public void DisabledVrTriggerIgnoresEveryButton()
         {
-            string output = GameRun.Run(GameRun.NewFolder(NoVoicemod + "VRMuteTrigger = \"Disabled\"\n"),
+            string output = GameRun.Run(GameRun.NewFolder(GameRun.NoVoicemod + "VRMuteTrigger = \"Disabled\"\n"),
                 "level Hub\nwait 400\nstick left\nstick left\nstick left\nsecondary left\nsecondary right\nwait 100\n");
 
             Assert.Empty(GameRun.KeyEvents(output));

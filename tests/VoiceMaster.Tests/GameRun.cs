@@ -10,12 +10,16 @@ namespace VoiceMaster.Tests
 {
     internal static class GameRun
     {
+        public const string NoVoicemod = "VoicemodAutoConnect = false\n";
+
+        public static string PreferencesFile(string folder) => Path.Combine(folder, "UserData", "MelonPreferences.cfg");
+
         // A folder for one run, its preferences file holding the lines given under [VoiceMaster]
         public static string NewFolder(string preferences = "")
         {
             string folder = Path.Combine(Path.GetTempPath(), "voicemaster-tests", Path.GetRandomFileName());
             Directory.CreateDirectory(Path.Combine(folder, "UserData"));
-            File.WriteAllText(Path.Combine(folder, "UserData", "MelonPreferences.cfg"), "[VoiceMaster]\n" + preferences);
+            File.WriteAllText(PreferencesFile(folder), "[VoiceMaster]\n" + preferences);
             return folder;
         }
 
@@ -49,7 +53,6 @@ namespace VoiceMaster.Tests
             game.WaitForExit();
             lock (output) return output.ToString();
         }
-    
     }
 
     // The Voicemod stand-in on a free port, serving the voices of a file in the folder

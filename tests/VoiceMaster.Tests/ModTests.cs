@@ -38,13 +38,13 @@ namespace VoiceMaster.Tests
             Assert.Contains("  6. Discord & Hotkey Settings > ", output);
             Assert.Contains("  8. ★ Choose Voice > ", output);
             Assert.Contains(" 14. Quick Voice Favorites > ", output);
-            Assert.Contains("DiscordMuteKey = \"PAUSE\"", File.ReadAllText(Path.Combine(folder, "UserData", "MelonPreferences.cfg")));
+            Assert.Contains("DiscordMuteKey = \"PAUSE\"", File.ReadAllText(GameRun.PreferencesFile(folder)));
         }
 
         [Fact]
         public void NotificationsComeAtMostOncePerThirdOfASecondAndNotWhenOff()
         {
-            string output = GameRun.Run(GameRun.NewFolder("VoicemodAutoConnect = false\n"),
+            string output = GameRun.Run(GameRun.NewFolder(GameRun.NoVoicemod),
                 "wait 500\nkey F8\npress 1\npress 5\nwait 400\npress 5\nwait 400\npress 6\npress 7\nback\nwait 400\npress 5\nwait 400\nquit\n");
 
             Assert.Contains("[Notification Warning] Discord: Discord: [MUTED]", output);

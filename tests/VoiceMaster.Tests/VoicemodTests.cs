@@ -20,7 +20,7 @@ namespace VoiceMaster.Tests
 
         private static string RunAgainst(int port, string folder, string commands, string preferences = "")
         {
-            File.AppendAllText(Path.Combine(folder, "UserData", "MelonPreferences.cfg"), $"VoicemodPort = {port}\n" + preferences);
+            File.AppendAllText(GameRun.PreferencesFile(folder), $"VoicemodPort = {port}\n" + preferences);
             return GameRun.Run(folder, commands);
         }
 
@@ -49,7 +49,7 @@ namespace VoiceMaster.Tests
             Assert.Contains($"  7. Golden Bunny  {Green}", output);
             Assert.Contains("  2. Current Voice: [Golden Bunny] ", output);
             Assert.Contains("LastSelectedVoice = \"372d1db4-9b06-4e48-a3d2-bfd9138fc838\"",
-                File.ReadAllText(Path.Combine(folder, "UserData", "MelonPreferences.cfg")));
+                File.ReadAllText(GameRun.PreferencesFile(folder)));
         }
 
         [Fact]

@@ -28,7 +28,7 @@ namespace VoiceMaster
 
         private static readonly List<(FunctionElement Btn, string Id)> _voiceElements = new List<(FunctionElement, string)>();
 
-        private static readonly (string K, string L)[] _pcKeys = new[]
+        private static readonly (string Key, string Label)[] _pcKeys = new[]
         {
             ("PAUSE", "PAUSE / BREAK"),
             ("F14", "F14 (Recommended - No Conflict)"),

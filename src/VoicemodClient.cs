@@ -35,7 +35,7 @@ namespace VoiceMaster
         private bool _reconnectRequired = false;
         private DateTime _lastReconnectAttempt = DateTime.MinValue;
 
-        private readonly object _invariantCultureLock = new object();
+        private readonly object _randomLock = new object();
 
         private readonly ConcurrentDictionary<string, Action<JsonElement>> _pendingActions = new ConcurrentDictionary<string, Action<JsonElement>>();
 
@@ -474,7 +474,7 @@ namespace VoiceMaster
             }
 
             int randIndex;
-            lock (_invariantCultureLock)
+            lock (_randomLock)
             {
                 randIndex = UnityEngine.Random.Range(0, AvailableVoices.Count);
             }

@@ -174,10 +174,8 @@ namespace VoiceMaster
                 }
 
                 string currentId = VoicemodClient.Instance.CurrentVoiceId;
-                foreach (var pair in _voiceElements)
+                foreach (var (btn, vId) in _voiceElements)
                 {
-                    var btn = pair.Btn;
-                    var vId = pair.Id;
                     if (btn != null)
                     {
                         bool isSel = vId.Equals(currentId, StringComparison.OrdinalIgnoreCase);
